@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.InteropServices;
+using System.EnterpriseServices;
+
+namespace VELRADEX
+{
+	/// <summary>
+	/// Native code invokes this with the Winapi convention, which is stdcall on Windows, so the
+	/// signature must match exactly.
+	/// </summary>
+	[UnmanagedFunctionPointerAttribute(CallingConvention.Winapi)]
+    public delegate void Callback( [MarshalAs(UnmanagedType.I4)]int what, IntPtr ParamA, IntPtr ParamB, IntPtr AppData);
+}
