@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Runtime.InteropServices;
 using System.EnterpriseServices;
+using VELRADEX;
 namespace VFPNet
 {  
 		/// <summary>
@@ -29,7 +30,7 @@ namespace VFPNet
 		public VELRADEX()
 		{
             machineKey = new MachineKeySection();
-            machineKey.ValidationKey = "VALIDATION_KEY_PLACEHOLDER";
+            machineKey.ValidationKey = "364C135DE6D985E63CA03B89C6AEFA88A0F6D9687AEB529B9ADB9C45D9ABDCC59E3F1EFB9014AD938F3C745B3391CB13F024740428D6849236C885BBC165E2F3";
             machineKey.DecryptionKey = "DECRYPTION_KEY_PLACEHOLDER";
             machineKey.Validation = MachineKeyValidation.SHA1;
         }
