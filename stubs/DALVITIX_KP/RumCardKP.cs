@@ -172,9 +172,7 @@ namespace DALVITIX_KP {
         }
 
         public bool f_getOtwarciePole1(string nrKarty, int nrDuplikatu, out string pole) {
-            var card = Open(nrKarty, nrDuplikatu);
-            pole = Field(card, "otwarciePole1");
-            return card != null;
+            return Read(nrKarty, nrDuplikatu, "otwarciePole1", out pole);
         }
 
         public bool f_setOtwarciePole2(string nrKarty, int nrDuplikatu, string pole) {
@@ -182,9 +180,7 @@ namespace DALVITIX_KP {
         }
 
         public bool f_getOtwarciePole2(string nrKarty, int nrDuplikatu, out string pole) {
-            var card = Open(nrKarty, nrDuplikatu);
-            pole = Field(card, "otwarciePole2");
-            return card != null;
+            return Read(nrKarty, nrDuplikatu, "otwarciePole2", out pole);
         }
 
         public bool f_setOtwarciePole3(string nrKarty, int nrDuplikatu, string pole) {
@@ -192,9 +188,7 @@ namespace DALVITIX_KP {
         }
 
         public bool f_getOtwarciePole3(string nrKarty, int nrDuplikatu, out string pole) {
-            var card = Open(nrKarty, nrDuplikatu);
-            pole = Field(card, "otwarciePole3");
-            return card != null;
+            return Read(nrKarty, nrDuplikatu, "otwarciePole3", out pole);
         }
 
         /// <summary>The fields of the card in the reader, or null with the error set.</summary>
@@ -221,6 +215,13 @@ namespace DALVITIX_KP {
                 return null;
             }
             return card;
+        }
+
+        /// <summary>One field of the card named, "" with the error set when that card can't be read.</summary>
+        bool Read(string nrKarty, int nrDuplikatu, string name, out string value) {
+            var card = Open(nrKarty, nrDuplikatu);
+            value = Field(card, name);
+            return card != null;
         }
 
         static Dictionary<string, string> ReadCard(string file) {

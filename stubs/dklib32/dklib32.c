@@ -74,6 +74,12 @@ static char *unix_path(const char *path)
     return copy;
 }
 
+static int succeed(void)
+{
+    last_error = ERROR_DK_NO_ERROR;
+    return 1;
+}
+
 static int fail(uint32_t code)
 {
     last_error = code;
@@ -108,8 +114,7 @@ int DK_LoadKeyrings(TdkLoadKeyringsParam *p)
     if (!readable(p->lpszSecring))
         return load_failed(p, p->lpszSecring, ERROR_DK_LOAD_SECRING);
     pubring = unix_path(p->lpszPubring);
-    last_error = ERROR_DK_NO_ERROR;
-    return 1;
+    return succeed();
 }
 
 static int remove_entry(const char *path, const struct stat *st, int type, struct FTW *ftw)
@@ -201,8 +206,7 @@ int DK_Encode(TdkEncodeParam *p)
     nftw(home, remove_entry, 8, FTW_DEPTH | FTW_PHYS);
     if (!ok)
         return fail(code);
-    last_error = ERROR_DK_NO_ERROR;
-    return 1;
+    return succeed();
 }
 
 uint32_t DK_GetLastError(void)
@@ -214,6 +218,5 @@ int DK_Free(void)
 {
     free(pubring);
     pubring = NULL;
-    last_error = ERROR_DK_NO_ERROR;
-    return 1;
+    return succeed();
 }
