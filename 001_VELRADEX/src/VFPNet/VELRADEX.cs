@@ -142,11 +142,11 @@ namespace VFPNet
             // CallBackFunc constructor and DeleteXksop must resolve the same directory, or the
             // files written, loaded and deleted will differ.
             string path = System.IO.Directory.GetCurrentDirectory();
-            load_params.lpszPubring = new StringBuilder(path + @"\Config\PubXksop.bin").ToString();
-            load_params.lpszSecring = new StringBuilder(path + @"\Config\SecXksop.bin").ToString();
-            load_params.lpszRandseed = new StringBuilder(path + @"\Config\RandXksop.bin").ToString();
-            load_params.dwDefaultKeyIdA = UInt32.Parse("3485242045");
-            load_params.dwDefaultKeyIdB = UInt32.Parse("3791514942");
+            load_params.lpszPubring = path + @"\Config\PubXksop.bin";
+            load_params.lpszSecring = path + @"\Config\SecXksop.bin";
+            load_params.lpszRandseed = path + @"\Config\RandXksop.bin";
+            load_params.dwDefaultKeyIdA = 3485242045;
+            load_params.dwDefaultKeyIdB = 3791514942;
             // The delegate is kept reachable through the static load_params field until the next
             // call overwrites it. The native side calls back into it only while DK_LoadKeyrings
             // runs.
@@ -167,7 +167,7 @@ namespace VFPNet
             Marshal.StructureToPtr(load_params, point_load_params, false);
 
 
-            enc_params.Rcpts = new StringBuilder("OWNFZ").ToString();
+            enc_params.Rcpts = "OWNFZ";
             enc_params.nRcpts = 1;
             enc_params.bEncrypt = true;
             enc_params.bSign = false;
@@ -180,8 +180,8 @@ namespace VFPNet
             // can call it.
             enc_params.lpfnEncodeCallback = new Callback(cbf.EncodeCallback);
             enc_params.lpAppData = new IntPtr(VELRADEX.AppData);
-            enc_params.Reserved = new IntPtr(0);
-            enc_params.lpRcpIds = new IntPtr(0);
+            enc_params.Reserved = IntPtr.Zero;
+            enc_params.lpRcpIds = IntPtr.Zero;
             enc_params.bBinary = 0;
             // Like load_params, the size comes from Marshal.SizeOf (56 bytes in a 32-bit process),
             // and the allocation below uses the same number.
