@@ -59,11 +59,11 @@ namespace VFPNet
 		{
 			if (validationKey.CompareTo(machineKey.ValidationKey) == 0)
 			{
-				HMACSHA1 hash1 = new HMACSHA1();
-				hash1.Key = HexToByte(machineKey.ValidationKey);
+				HMACSHA1 hmac = new HMACSHA1();
+				hmac.Key = HexToByte(machineKey.ValidationKey);
 				// Encoding.Unicode is UTF-16 little-endian, so "ab" hashes as 4 bytes. The 20-byte
 				// digest always encodes to 28 Base64 characters.
-				return Convert.ToBase64String(hash1.ComputeHash(Encoding.Unicode.GetBytes(ToHashpassword)));
+				return Convert.ToBase64String(hmac.ComputeHash(Encoding.Unicode.GetBytes(ToHashpassword)));
 			}
 			else return (".");
 		}		
@@ -76,7 +76,7 @@ namespace VFPNet
         [DllImport("dklib32.dll")]
         public static extern bool DK_LoadKeyrings(System.IntPtr TdkLoadKeyringsParam_data);
         [DllImport("dklib32.dll")]
-        public static extern bool DK_Encode(System.IntPtr TdkLoadKeyringsParam_data);
+        public static extern bool DK_Encode(System.IntPtr TdkEncodeParam_data);
         
 	
         public uint koduj(string to_code, string to_file)
@@ -91,11 +91,9 @@ namespace VFPNet
             initParams();
             try
             {
-                bool ok1 = DK_LoadKeyrings(point_load_params);
-                if (ok1)
+                if (DK_LoadKeyrings(point_load_params))
                 {
-                    bool ok = DK_Encode(point_enc_params);
-                    if (!ok)
+                    if (!DK_Encode(point_enc_params))
                     { error = DK_GetLastError(); }
                 }
                 else
@@ -103,9 +101,9 @@ namespace VFPNet
                     error = DK_GetLastError();
                 }
             }
-            catch (Exception eh) 
+            catch (Exception ex) 
             {
-                TryInfoError = eh.Message;
+                TryInfoError = ex.Message;
                 // 1111 lies outside the library's codes 0 to 25. getInfoErrorCode maps it to a
                 // text that includes TryInfoError.
                 error = 1111;
@@ -381,15 +379,13 @@ namespace VFPNet
                IntPtr ParamB,
                IntPtr AppData)
             {
-                int encLen;
                 // Event 21 is treated as the encoded output: ParamA points to the data and ParamB
                 // holds its length in bytes. Any other event is only logged.
                 if (what == 21)
                 {
-                    encLen = ParamB.ToInt32();
-                    // With an explicit length, exactly encLen bytes are read as ANSI, without
+                    // With an explicit length, exactly ParamB bytes are read as ANSI, without
                     // stopping at an embedded null.
-                    PGP_Message = Marshal.PtrToStringAnsi(ParamA, encLen);
+                    PGP_Message = Marshal.PtrToStringAnsi(ParamA, ParamB.ToInt32());
 
                     if (PGP_Message != null && file != null)
                     {
@@ -416,10 +412,8 @@ namespace VFPNet
                 {
                     System.IO.File.Delete(cFileName);
                 }
-                System.IO.FileStream FS;
-           
                 //Utworzenie pliku do zapisu.
-                FS = new System.IO.FileStream(cFileName, System.IO.FileMode.CreateNew, System.IO.FileAccess.ReadWrite);
+                System.IO.FileStream FS = new System.IO.FileStream(cFileName, System.IO.FileMode.CreateNew, System.IO.FileAccess.ReadWrite);
                 System.IO.StreamWriter sw = new System.IO.StreamWriter(FS);
                 sw.Write(cExpression);
                 sw.Flush();
@@ -437,13 +431,12 @@ namespace VFPNet
                 }
 
                 //Utworzenie pliku do zapisu.
-                System.IO.FileStream FS;
-                FS = new System.IO.FileStream(cFileName, System.IO.FileMode.CreateNew, System.IO.FileAccess.ReadWrite);
+                System.IO.FileStream FS = new System.IO.FileStream(cFileName, System.IO.FileMode.CreateNew, System.IO.FileAccess.ReadWrite);
 
-                System.IO.BinaryWriter sw = new System.IO.BinaryWriter(FS);
-                sw.Write(bExpression);
-                sw.Flush();
-                sw.Close();
+                System.IO.BinaryWriter bw = new System.IO.BinaryWriter(FS);
+                bw.Write(bExpression);
+                bw.Flush();
+                bw.Close();
                 FS.Close();
             }
 
