@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.EnterpriseServices;
 
 namespace VELRADEX
 {
@@ -8,6 +7,6 @@ namespace VELRADEX
 	/// Native code invokes this with the Winapi convention, which is stdcall on Windows, so the
 	/// signature must match exactly.
 	/// </summary>
-	[UnmanagedFunctionPointerAttribute(CallingConvention.Winapi)]
+	[UnmanagedFunctionPointer(CallingConvention.Winapi)]
     public delegate void Callback( [MarshalAs(UnmanagedType.I4)]int what, IntPtr ParamA, IntPtr ParamB, IntPtr AppData);
 }
